@@ -797,9 +797,9 @@ namespace ADLinuxScanner
                     // are kept. Example: "3725.44 9000.1" gives 3725, so boot time is now minus 1h
                     // 2m 5s.
                     string this_up = cmdOP.Split(' ')[0].Split('.')[0];
-                    // "hh" is the 12-hour clock with no AM/PM marker, so 14:05 and 02:05 both
-                    // render as "02". Example: 14:05:09 on 3 Jan 2024 becomes "20240103020509".
-                    string lformat = "yyyyMMddhhmmss";
+                    // "HH" is the 24-hour clock. Example: 14:05:09 on 3 Jan 2024 becomes
+                    // "20240103140509".
+                    string lformat = "yyyyMMddHHmmss";
                     DateTime dtLastBoot = DateTime.Now.AddSeconds(-Convert.ToDouble(this_up));
                     osinfo.Add("LastBootUpTime", dtLastBoot.ToString(lformat));
                 }
@@ -1203,7 +1203,7 @@ namespace ADLinuxScanner
                 {
                     string cmdOP = drariraFunc.RunCmd("cat", "/proc/uptime");
                     string this_up = cmdOP.Split(' ')[0].Split('.')[0];
-                    string lformat = "yyyyMMddhhmmss";
+                    string lformat = "yyyyMMddHHmmss";
                     DateTime dtLastBoot = DateTime.Now.AddSeconds(-Convert.ToDouble(this_up));
                      osinfo.Add("LastBootUpTime", dtLastBoot.ToString(lformat));
                 }
@@ -2854,9 +2854,8 @@ namespace ADLinuxScanner
                                 resElem2.SetAttribute("Value", iFaceInfo["IPAddr"].ToString());
                                 resElem.AppendChild(resElem2);
                                 // The header IP is replaced only when no client IP is configured.
-                                // Each interface with a logicalname overwrites it again, so the
-                                // last one wins.
-                                if (drariraFunc.AD_LIN_CLIENTIP == "") {
+                                // The first interface with an address sets it, later ones keep it.
+                                if (drariraFunc.AD_LIN_CLIENTIP == "" && headerElem.GetAttribute("ip") == "") {
                                     headerElem.SetAttribute("ip", iFaceInfo["IPAddr"].ToString());
                                 }
                                 resElem2 = xmlDC.CreateElement("IPSubnet");
@@ -2930,7 +2929,7 @@ namespace ADLinuxScanner
                                     resElem.SetAttribute("IPEnabled", "Falsch");
                                 }
                             }
-                            else
+                            else if (iFaceInfo["IPAddr"].ToString() == "")
                             {
                                 resElem.SetAttribute("IPEnabled", "Falsch");
                             }

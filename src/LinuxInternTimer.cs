@@ -64,7 +64,7 @@ namespace ADLinuxScanner
                 this.rescan_timer.Elapsed += new System.Timers.ElapsedEventHandler(this.RescanOnElapsedTime);
                 this.rescan_timer.Interval = 60000;  // One Minute
                 this.rescan_timer.Enabled = true;
-                drariraFunc.write2log(" sched_timer.Interval = [60 Sekunden]", LOG_DEBUG);
+                drariraFunc.write2log(" rescan_timer.Interval = [60 Sekunden]", LOG_DEBUG);
 
                 if (drariraFunc.CHECK_INI_FILE == 0)
                 {

@@ -1,8 +1,6 @@
 using System;
 using SharpPcap;
 using SharpPcap.LibPcap;
-using SharpPcap.AirPcap;
-using SharpPcap.WinPcap;
 using PacketDotNet;
 
 using System.Text.RegularExpressions;
@@ -35,7 +33,7 @@ namespace ADLinuxScanner
 				if(AD_LIN_UDPPORT == "" || AD_LIN_UDPPORT == "0")
 					AD_LIN_UDPPORT = "44000";
 
-				String ver = SharpPcap.Version.VersionString;
+				String ver = SharpPcap.Pcap.SharpPcapVersion.ToString();
 				drariraFunc.write2log("--- DRARIRA Sniffer Service wird gestartet ---", 0);
 				drariraFunc.write2log(" Installierte PCAP Version: v" + ver, 2);
 
@@ -103,7 +101,7 @@ namespace ADLinuxScanner
 				
 				// Hier bauen wir einen Filter zusammen... In unserem Fall nur UDP-Paket auf definiertem Port
 				sniff_device.OnPacketArrival += new PacketArrivalEventHandler(device_OnPacketArrival);
-				sniff_device.Open(DeviceMode.Normal, 1000);
+				sniff_device.Open(DeviceModes.None, 1000);
 				String filter_str = "udp and dst port " + AD_LIN_UDPPORT;
 				drariraFunc.write2log(" Setze PCAP-Filter auf: [" + filter_str + "]", 2);
 				sniff_device.Filter = filter_str;
@@ -117,15 +115,15 @@ namespace ADLinuxScanner
 		}
 
 
-		private static void device_OnPacketArrival(object sender, CaptureEventArgs e) {
+		private static void device_OnPacketArrival(object sender, PacketCapture e) {
 			try {
 				// Packeterhalt des UDP-Pakets
-				DateTime time = e.Packet.Timeval.Date;
-				var packet = PacketDotNet.Packet.ParsePacket(e.Packet.LinkLayerType, e.Packet.Data);
-				var udpPacket = PacketDotNet.UdpPacket.GetEncapsulated(packet);
+				DateTime time = e.GetPacket().Timeval.Date;
+				var packet = PacketDotNet.Packet.ParsePacket(e.GetPacket().LinkLayerType, e.GetPacket().Data);
+				var udpPacket = packet.Extract<UdpPacket>();
 
 				if(udpPacket != null) {
-					IpPacket ipPacket = udpPacket.ParentPacket as IpPacket;
+					IPPacket ipPacket = udpPacket.ParentPacket as IPPacket;
 
 					// Ausgabe des UDP-Paket Inhalts und vorberechneter Checksumme
 					string msg = "";
