@@ -107,7 +107,7 @@ namespace ADLinuxScanner
 				sniff_device.Filter = filter_str;
 				
 				drariraFunc.write2log(" Warte auf <Magic Packets> ...", 0);
-				sniff_device.Capture();
+				sniff_device.StartCapture();
 
 			} catch(Exception ex) {
 				drariraFunc.write2log("ERROR in <StartUDPSniffer>:" + ex.Message, 1);

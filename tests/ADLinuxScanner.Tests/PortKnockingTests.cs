@@ -26,8 +26,7 @@ namespace ADLinuxScanner.Tests
             using (ServiceFolder folder = new ServiceFolder())
             {
                 folder.Func.AD_LIN_UDPPORT = "44123";
-                Thread sniffer = new Thread(new PortKnockingService(ref folder.Func).StartUDPSniffer) { IsBackground = true };
-                sniffer.Start();
+                new PortKnockingService(ref folder.Func).StartUDPSniffer();
                 try
                 {
                     Assert.True(ServiceFolder.WaitFor(() => folder.Log.Contains("Warte auf <Magic Packets>")), folder.Log);
@@ -48,7 +47,7 @@ namespace ADLinuxScanner.Tests
                 }
                 finally
                 {
-                    // as the service stops: Capture() itself goes on blocking, the thread is left in the background
+                    // as the service stops
                     PortKnockingService.sniff_device?.Close();
                 }
             }

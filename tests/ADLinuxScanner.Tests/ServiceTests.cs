@@ -37,6 +37,7 @@ namespace ADLinuxScanner.Tests
                 Assert.Contains("Sniffer-Device wird geschlossen", log);
                 Assert.Contains("Main-Timer wird deaktiviert", log);
                 Assert.Contains("*** DRARIRA ADLinuxScanner wurde beendet ***", log);
+                Assert.DoesNotContain("Thread was being aborted", log);
             }
         }
     }
