@@ -82,6 +82,7 @@ namespace ADLinuxScanner
         /// </summary>
         public void runLocalScan()
         {
+            bool bLockedByThisScan = false;
             try
             {
                 //lokalem Scan und Übertragung der Ergebnisse via Netz an ADManager
@@ -90,6 +91,7 @@ namespace ADLinuxScanner
                 {
                     drariraFunc.write2log(" Lock-File wird angelegt ...", 2);
                     _lockLocalScan();
+                    bLockedByThisScan = true;
 
                     //MAC OS X Scan-Modus
                     if (drariraFunc.MACOSX_SCAN_MODE == 1)
@@ -330,10 +332,12 @@ namespace ADLinuxScanner
             }
             finally
             {
-                drariraFunc.write2log(" Scan-Locker wird entfernt ...", 2);
-                // The `finally` block also runs when another scan held the lock. In that case it
-                // deletes the other scan's lock file.
-                _unlockLocalScan();
+                // Only the scan that set the lock removes it; another scan's lock stays.
+                if (bLockedByThisScan)
+                {
+                    drariraFunc.write2log(" Scan-Locker wird entfernt ...", 2);
+                    _unlockLocalScan();
+                }
                 drariraFunc.write2log(" Warte auf <Magic Packets> ...", 0);
             }
         }
@@ -568,9 +572,6 @@ namespace ADLinuxScanner
                 headerElem.AppendChild(resElem);
 
                 resElem = xmlDC.CreateElement("MONITORS");
-                headerElem.AppendChild(resElem);
-
-                resElem = xmlDC.CreateElement("KEYBS");
                 headerElem.AppendChild(resElem);
 
                 resElem = xmlDC.CreateElement("POINTINGDEVICES");
@@ -2333,7 +2334,7 @@ namespace ADLinuxScanner
                 string smN = "Realer Speicherarray";
                 resElem.SetAttribute("Caption", smN);
                 resElem.SetAttribute("Name", smN);
-                resElem.SetAttribute("Decription", smN);
+                resElem.SetAttribute("Description", smN);
                 resElem.SetAttribute("Manufacturer", "");
                 resElem.SetAttribute("Tag", "Physical Memory Array 0");
                 resElem.SetAttribute("Model", "");
@@ -2905,9 +2906,9 @@ namespace ADLinuxScanner
                             }
 
                             // `mListe` counts matching lshw nodes, not interfaces, so the k-th
-                            // network node is paired with the k-th line of the interface list. If
-                            // there are more nodes than lines, indexing throws.
-                            if ((all_ifs.Count > 0) && (IFace==""))
+                            // network node is paired with the k-th line of the interface list.
+                            // Nodes beyond the last line get no entry from the list.
+                            if ((all_ifs.Count > mListe) && (IFace==""))
                             {
                                 string iline = all_ifs[mListe].ToString();
                                 string[] ifacedata = Regex.Split(iline,";");

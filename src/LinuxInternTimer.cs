@@ -23,17 +23,16 @@ namespace ADLinuxScanner
 
         static DRARIRAHelpFunctions drariraFunc;
 
-        private bool service_started_flag = true;
+        private int service_started_flag = 1;
                                                
         public LinuxInternTimer(ref DRARIRAHelpFunctions drariraFunc_ref)
         {
             try
             {
-                // Settings must be loaded before drariraFunc is assigned. If an exception is
-                // thrown before that assignment, the catch below would use a null drariraFunc on
-                // the first construction.
-                MainClass.readAllSettings();
+                // drariraFunc is assigned first, so the catch below can log an error of the
+                // settings read even on the first construction.
                 drariraFunc = drariraFunc_ref;
+                MainClass.readAllSettings();
 
                 this.main_timer.Elapsed += new System.Timers.ElapsedEventHandler(this.OnElapsedTime);
                 this.main_timer.Interval = 5000;   //  5 Sek
@@ -114,11 +113,10 @@ namespace ADLinuxScanner
             {
                 drariraFunc.readConfigFile();
                 // service_started_flag is shared with schedOnElapsedTime, so only the first of the
-                // two timers to fire runs the restart scan. The check and the reset are not
-                // atomic, because timer callbacks run on pool threads.
-                if (drariraFunc.AD_SCAN_ON_RESTART == "1" && service_started_flag)
+                // two timers to fire runs the restart scan. Timer callbacks run on pool threads,
+                // so the check and the reset are one atomic step.
+                if (drariraFunc.AD_SCAN_ON_RESTART == "1" && Interlocked.Exchange(ref service_started_flag, 0) == 1)
                 {
-                    service_started_flag = false;
                     drariraFunc.write2log(" ScanOnRestart = true --> Lokaler Scan wird gestartet ...", LOG_DEBUG);
                     forkLocalScan();
                 }
@@ -145,9 +143,8 @@ namespace ADLinuxScanner
             {
                 // This is the same one-time restart scan as in confOnElapsedTime. Whichever
                 // handler gets there first clears the flag.
-                if (drariraFunc.AD_SCAN_ON_RESTART == "1" && service_started_flag)
+                if (drariraFunc.AD_SCAN_ON_RESTART == "1" && Interlocked.Exchange(ref service_started_flag, 0) == 1)
                 {
-                    service_started_flag = false;
                     drariraFunc.write2log(" ScanOnRestart = true --> Lokaler Scan wird gestartet ...", LOG_DEBUG);
                     forkLocalScan();
                 }
@@ -227,11 +224,11 @@ namespace ADLinuxScanner
                             DateTime timeTo = DateTime.Parse(drariraFunc.AD_SCAN_TIME_TO);
                             DateTime nowTime = DateTime.Now;
 
-                            // DateTime.Parse of a bare time gives today's date, so the window must
-                            // lie within one day. A range like "22:00" to "06:00" never matches,
-                            // because now cannot be both after 22:00 and before 06:00 on the same
-                            // date.
-                            if (nowTime.Ticks >= timeFrom.Ticks && nowTime.Ticks <= timeTo.Ticks)
+                            // DateTime.Parse of a bare time gives today's date. A range like
+                            // "22:00" to "06:00" crosses midnight: now must then be after FROM or
+                            // before TO.
+                            if ((nowTime.Ticks >= timeFrom.Ticks && nowTime.Ticks <= timeTo.Ticks)
+                                || (timeFrom.Ticks > timeTo.Ticks && (nowTime.Ticks >= timeFrom.Ticks || nowTime.Ticks <= timeTo.Ticks)))
                             {
                                 preCheckIsOK= true;
                             }

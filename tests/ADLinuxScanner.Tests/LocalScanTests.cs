@@ -36,6 +36,12 @@ namespace ADLinuxScanner.Tests
                 Assert.False(File.Exists(folder.Func.SCANNER_LOCKER));
                 Assert.Contains("da OfflineScanModus gesetzt ist", folder.Log);
                 Assert.DoesNotContain("ERROR", folder.Log);
+
+                // another scan holds the lock: no scan, and its lock stays
+                File.WriteAllText(folder.Func.SCANNER_LOCKER, "");
+                new DRARIRAScanner(ref folder.Func).runLocalScan();
+                Assert.True(File.Exists(folder.Func.SCANNER_LOCKER));
+                Assert.Contains("da ein anderer Scan gerade läuft", folder.Log);
             }
         }
 

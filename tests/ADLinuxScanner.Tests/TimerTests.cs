@@ -94,6 +94,8 @@ namespace ADLinuxScanner.Tests
                 Assert.Equal(outsideTo.Substring(0, 2) + ":" + outsideTo.Substring(2), func.AD_SCAN_TIME_TO);
                 Assert.True(check("0", outsideFrom, outsideTo));
                 Assert.True(check("1", "00:00", outsideTo));
+                // a window across midnight that holds now: from two minutes after now to one minute after
+                Assert.True(check("1", DateTime.Now.AddMinutes(2).ToString("HH:mm"), DateTime.Now.AddMinutes(1).ToString("HH:mm")));
                 Assert.True(check("1", "", outsideTo));
             }
         }
