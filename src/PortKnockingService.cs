@@ -118,8 +118,9 @@ namespace ADLinuxScanner
 		private static void device_OnPacketArrival(object sender, PacketCapture e) {
 			try {
 				// Packeterhalt des UDP-Pakets
-				DateTime time = e.GetPacket().Timeval.Date;
-				var packet = PacketDotNet.Packet.ParsePacket(e.GetPacket().LinkLayerType, e.GetPacket().Data);
+				RawCapture rawPacket = e.GetPacket();
+				DateTime time = rawPacket.Timeval.Date;
+				var packet = PacketDotNet.Packet.ParsePacket(rawPacket.LinkLayerType, rawPacket.Data);
 				var udpPacket = packet.Extract<UdpPacket>();
 
 				if(udpPacket != null) {
