@@ -176,16 +176,16 @@ namespace ADLinuxScanner {
 					// CIFS / SMB settings
 					if(drariraFunc.AD_WIN_NETPATH != "")
 					{
-						CIFSClientLibs wdClient = new CIFSClientLibs(ref drariraFunc);
+						CIFSClientLibs cifsClient = new CIFSClientLibs(ref drariraFunc);
 						
 						drariraFunc.write2log(" Prueffe, ob die SHARE [" + drariraFunc.AD_WIN_NETPATH + "] erreichbar ist ...", 3);
-						if(wdClient.checkRemoteShare()) {
+						if(cifsClient.checkRemoteShare()) {
 							if(full_debug) {
 								drariraFunc.write2log(" SHARE [" + drariraFunc.AD_WIN_NETPATH + "] ist erreichbar.", 2);
 								drariraFunc.write2log(" Schreibe STATUS_OK-Meldung auf SHARE ....", 2);
-								wdClient.writeMessageOnShare("Installation von AD Linux Scanner erfolgreich abgeschlossen.", 0);
+								cifsClient.writeMessageOnShare("Installation von AD Linux Scanner erfolgreich abgeschlossen.", 0);
 							}
-							if(wdClient.isSettingsFileNewer()) {
+							if(cifsClient.isSettingsFileNewer()) {
 								drariraFunc.write2log(" Kopiere die Konfigurationsdatei für ADLinuxScanner vom Windows-SHARE ....", 0);
 								string config_file = drariraFunc.AD_WIN_SETTINGS_FILE;
 								if(drariraFunc.IGEL_SCAN_MODE == 1){
@@ -194,7 +194,7 @@ namespace ADLinuxScanner {
 								if(drariraFunc.MACOSX_SCAN_MODE == 1){
 									config_file = drariraFunc.AD_WIN_SETTINGS_FILE4MAC;
 								}
-								if(wdClient.copyINIFromShare(config_file))
+								if(cifsClient.copyINIFromShare(config_file))
 								{
 									drariraFunc.write2log(" Ok, die INI-Datei [" + config_file + "] wurde ohne Fehler übertragen.", 0);
 									drariraFunc.write2log(" ScannerTimer-Einstellungen werden ausgelesen ...", 2);
@@ -214,14 +214,14 @@ namespace ADLinuxScanner {
 							}
 							
 							if(drariraFunc.MACOSX_SCAN_MODE == 1){
-								if(wdClient.UnmountMacOSShare()) {
+								if(cifsClient.UnmountMacOSShare()) {
 									drariraFunc.write2log("MACOSX CIFS-Freigabe wurde ohne Fehler getrennt", 0);
 								} else {
 									drariraFunc.write2log(" Fehler: MACOSX CIFS-Freigabe konnte nicht getrennt werden!", 1);
 								}
 							}
 							if(drariraFunc.IGEL_SCAN_MODE == 1){
-								if(wdClient.UnmountIGELShare()) {
+								if(cifsClient.UnmountIGELShare()) {
 									drariraFunc.write2log("IGEL CIFS-Freigabe wurde ohne Fehler getrennt", 0);
 								} else {
 									drariraFunc.write2log(" Fehler: IGEL CIFS-Freigabe konnte nicht getrennt werden!", 1);
@@ -230,7 +230,7 @@ namespace ADLinuxScanner {
 						} else {
 							drariraFunc.write2log(" Fehler: SHARE [" + drariraFunc.AD_WIN_NETPATH + "] ist nicht erreichbar!", 1);
 						}
-						wdClient = null;
+						cifsClient = null;
 					} else {
 						// AD_WIN_NETPATH is empty! do not check share.
 					}
