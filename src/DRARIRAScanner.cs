@@ -1257,11 +1257,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nBrds;
+                int nNodes;
                 XmlElement resElem = xmlDC.CreateElement("BASE_BOARD");
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nBrds = docNodeList.Count;
-                for (int i = 0; i < nBrds; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -1342,11 +1342,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nBrds;
+                int nNodes;
                 XmlElement resElem = xmlDC.CreateElement("MOTH_DEVICE");
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nBrds = docNodeList.Count;
-                for (int i = 0; i < nBrds; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -1520,7 +1520,7 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nBrds, procs, logProcs;
+                int nNodes, procs, logProcs;
                 XmlElement resElem = xmlDC.CreateElement("C_SYSTEM");
                 XmlNodeList docNodeList = lshwDoc.ChildNodes;
                 for (int i = 0; i < docNodeList.Count; i++)
@@ -1557,8 +1557,8 @@ namespace ADLinuxScanner
 
                 procs = logProcs = 0;
                 docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nBrds = docNodeList.Count;
-                for (int i = 0; i < nBrds; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode docNode = docNodeList.Item(i);
                     XmlAttributeCollection attrC = docNode.Attributes;
@@ -1620,11 +1620,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nCdrs;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nCdrs = docNodeList.Count;
-                for (int i = 0; i < nCdrs; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -1637,28 +1637,28 @@ namespace ADLinuxScanner
                         if (qName == "id" && qValue == "firmware")
                         {
                             resElem = xmlDC.CreateElement("BIOS");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        string tmp = lazy.Item(u).InnerText;
+                                        string tmp = t0Childs.Item(u).InnerText;
                                         // Splits "ver (date)" into its parts and turns '/' into
                                         // '.'. Example: "1.2.3 (01/15/2020)" gives Version "1.2.3"
                                         // and ReleaseDate "01.15.2020". This assumes one space
@@ -1674,16 +1674,16 @@ namespace ADLinuxScanner
                                         }
                                         else
                                         {
-                                            resElem.SetAttribute("SMBIOSBIOSVersion", lazy.Item(u).InnerText);
-                                            resElem.SetAttribute("Version", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("SMBIOSBIOSVersion", t0Childs.Item(u).InnerText);
+                                            resElem.SetAttribute("Version", t0Childs.Item(u).InnerText);
                                             resElem.SetAttribute("ReleaseDate", "");
                                         }
                                         break;
                                     case "size":
-                                        resElem.SetAttribute("size", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("size", t0Childs.Item(u).InnerText);
                                         break;
                                     case "capacity":
-                                        resElem.SetAttribute("capacity", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("capacity", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -1715,11 +1715,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nCdrs;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nCdrs = docNodeList.Count;
-                for (int i = 0; i < nCdrs; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -1755,37 +1755,37 @@ namespace ADLinuxScanner
                                         break;
                                 }
                             }
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "logicalname":
-                                        resElem.SetAttribute("Drive", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Id", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Drive", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Id", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("version", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("version", t0Childs.Item(u).InnerText);
                                         break;
                                     case "slot":
-                                        resElem.SetAttribute("slot", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("slot", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -1812,7 +1812,7 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nCPUS;
+                int nNodes;
                 if (File.Exists("/proc/cpuinfo"))
                 {
                     ArrayList cpu_infos = drariraFunc.ReadFile("/proc/cpuinfo","array");
@@ -1958,8 +1958,8 @@ namespace ADLinuxScanner
                 else
                 {
                     XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                    nCPUS = docNodeList.Count;
-                    for (int i = 0; i < nCPUS; i++)
+                    nNodes = docNodeList.Count;
+                    for (int i = 0; i < nNodes; i++)
                     {
                         XmlNode t0Node = docNodeList.Item(i);
                         XmlAttributeCollection attrC = t0Node.Attributes;
@@ -1972,36 +1972,36 @@ namespace ADLinuxScanner
                             if (qName == "id" && qValue.StartsWith("cpu:"))
                             {
                                 XmlElement resElem = xmlDC.CreateElement("CPU");
-                                XmlNodeList lazy = t0Node.ChildNodes;
-                                for (int u = 0; u < lazy.Count; u++)
+                                XmlNodeList t0Childs = t0Node.ChildNodes;
+                                for (int u = 0; u < t0Childs.Count; u++)
                                 {
-                                    if (lazy.Item(u).Name == "node")
+                                    if (t0Childs.Item(u).Name == "node")
                                     {
                                         continue;
                                     }
-                                    switch (lazy.Item(u).Name)
+                                    switch (t0Childs.Item(u).Name)
                                     {
                                         case "description":
-                                            resElem.SetAttribute("Role", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("Role", t0Childs.Item(u).InnerText);
                                             break;
                                         case "product":
-                                            resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                            resElem.SetAttribute("Description", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                            resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
                                             break;
                                         case "vendor":
-                                            resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                             break;
                                         case "physid":
-                                            resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                             break;
                                         case "version":
-                                            resElem.SetAttribute("Version", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("Version", t0Childs.Item(u).InnerText);
                                             break;
                                         case "serial":
-                                            resElem.SetAttribute("serialnumber", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("serialnumber", t0Childs.Item(u).InnerText);
                                             break;
                                         case "slot":
-                                            resElem.SetAttribute("DeviceID", lazy.Item(u).InnerText);
+                                            resElem.SetAttribute("DeviceID", t0Childs.Item(u).InnerText);
                                             break;
                                     }
                                 }
@@ -2027,7 +2027,7 @@ namespace ADLinuxScanner
         /// </summary>
         private Hashtable _getCPUSExt(ref XmlDocument lshwDoc)
         {
-            int nCPUS;
+            int nNodes;
             Hashtable result = new Hashtable();
             result.Add("serial", "");
             result.Add("capacity", "");
@@ -2037,8 +2037,8 @@ namespace ADLinuxScanner
             try
             {
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nCPUS = docNodeList.Count;
-                for (int i = 0; i < nCPUS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -2099,11 +2099,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nHDDS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nHDDS = docNodeList.Count;
-                for (int i = 0; i < nHDDS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNodeList t0Childs;
                     XmlNode t0Node = docNodeList.Item(i);
@@ -2357,11 +2357,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nGPUS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nGPUS = docNodeList.Count;
-                for (int i = 0; i < nGPUS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -2374,41 +2374,41 @@ namespace ADLinuxScanner
                         if (qName == "id" && qValue == "display")
                         {
                             resElem = xmlDC.CreateElement("VIDEO_CONTROLLER");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Product", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Product", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("DeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("PNPDeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("PNPDeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("DriverVersion", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("version", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DriverVersion", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("version", t0Childs.Item(u).InnerText);
                                         break;
                                     case "clock":
-                                        resElem.SetAttribute("clock", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("clock", t0Childs.Item(u).InnerText);
                                         break;
                                     case "width":
-                                        resElem.SetAttribute("width", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("width", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -2434,11 +2434,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nSCRS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nSCRS = docNodeList.Count;
-                for (int i = 0; i < nSCRS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -2451,41 +2451,41 @@ namespace ADLinuxScanner
                         if (qName == "id" && qValue == "multimedia")
                         {
                             resElem = xmlDC.CreateElement("SOUND");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("ProductName", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("ProductName", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("DeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("DriverVersion", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Version", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DriverVersion", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Version", t0Childs.Item(u).InnerText);
                                         break;
                                     case "clock":
-                                        resElem.SetAttribute("clock", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("clock", t0Childs.Item(u).InnerText);
                                         break;
                                     case "width":
-                                        resElem.SetAttribute("width", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("width", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -2511,11 +2511,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nSCRS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nSCRS = docNodeList.Count;
-                for (int i = 0; i < nSCRS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -2528,39 +2528,39 @@ namespace ADLinuxScanner
                         if (qName == "id" && qValue.StartsWith("usb"))
                         {
                             resElem = xmlDC.CreateElement("USBCONTROLLER");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("DeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("version", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("version", t0Childs.Item(u).InnerText);
                                         break;
                                     case "clock":
-                                        resElem.SetAttribute("clock", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("clock", t0Childs.Item(u).InnerText);
                                         break;
                                     case "width":
-                                        resElem.SetAttribute("width", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("width", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -2588,13 +2588,13 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nVOLS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
                 string cmdS = drariraFunc.RunCmd("/bin/df", "-lk", true);
                 string device = "";
-                nVOLS = docNodeList.Count;
-                for (int i = 0; i < nVOLS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNodeList tmpList;
                     XmlNode t0Node = docNodeList.Item(i);
@@ -2695,11 +2695,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nSCRS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nSCRS = docNodeList.Count;
-                for (int i = 0; i < nSCRS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -2716,53 +2716,53 @@ namespace ADLinuxScanner
                             // "Wahr" and "Falsch" are the literal boolean strings this output
                             // uses.
                             resElem.SetAttribute("Installed", "Wahr");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("AdapterType", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("AdapterType", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("ProductName", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("ProductName", t0Childs.Item(u).InnerText);
                                         break;
                                     case "logicalname":
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("Version", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("DriverVersion", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Version", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("DriverVersion", t0Childs.Item(u).InnerText);
                                         break;
                                     case "serial":
-                                        resElem.SetAttribute("MACAddress", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("MACAddress", t0Childs.Item(u).InnerText);
                                         break;
                                     case "size":
-                                        resElem.SetAttribute("Speed", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Speed", t0Childs.Item(u).InnerText);
                                         break;
                                     case "capacity":
-                                        resElem.SetAttribute("MaxSpeed", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("MaxSpeed", t0Childs.Item(u).InnerText);
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("PNPDeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("PNPDeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "width":
-                                        resElem.SetAttribute("width", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("width", t0Childs.Item(u).InnerText);
                                         break;
                                     case "clock":
-                                        resElem.SetAttribute("clock", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("clock", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -2789,13 +2789,13 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nSCRS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
                 ArrayList all_ifs = getAllIFs();
                 int mListe = 0;
-                nSCRS = docNodeList.Count;
-                for (int i = 0; i < nSCRS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
@@ -2809,33 +2809,33 @@ namespace ADLinuxScanner
                         {
                             resElem = xmlDC.CreateElement("NAC");
                             string IFace = "";
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("Index", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Index", t0Childs.Item(u).InnerText);
                                         break;
                                     case "serial":
-                                        resElem.SetAttribute("MACAddress", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("MACAddress", t0Childs.Item(u).InnerText);
                                         break;
                                     case "logicalname":
-                                        resElem.SetAttribute("logicalname", lazy.Item(u).InnerText);
-                                        IFace = lazy.Item(u).InnerText;
+                                        resElem.SetAttribute("logicalname", t0Childs.Item(u).InnerText);
+                                        IFace = t0Childs.Item(u).InnerText;
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("businfo", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("businfo", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -3424,18 +3424,18 @@ namespace ADLinuxScanner
 
                 if ((f.Trim()).StartsWith("ACK"))
                 {
-                    List<Hashtable> lazy = GetIGELServices(f.Trim());
-                    getVersionForFeatures(ref lazy, ref FWInfosList);
-                    if (lazy.Count > 0)
+                    List<Hashtable> serviceList = GetIGELServices(f.Trim());
+                    getVersionForFeatures(ref serviceList, ref FWInfosList);
+                    if (serviceList.Count > 0)
                     {
-                        for (int i = 0; i < lazy.Count; i++)
+                        for (int i = 0; i < serviceList.Count; i++)
                         {
                             resElem = xmlDC.CreateElement("SW_IGEL_FEATURE");
-                            resElem.SetAttribute("Name", lazy[i]["name"].ToString());
-                            resElem.SetAttribute("Description", lazy[i]["displayname"].ToString());
-                            if (lazy[i].ContainsKey("version"))
+                            resElem.SetAttribute("Name", serviceList[i]["name"].ToString());
+                            resElem.SetAttribute("Description", serviceList[i]["displayname"].ToString());
+                            if (serviceList[i].ContainsKey("version"))
                             {
-                                resElem.SetAttribute("Version", lazy[i]["version"].ToString());
+                                resElem.SetAttribute("Version", serviceList[i]["version"].ToString());
                             }
                             mainElement.AppendChild(resElem);
                         }//for i
@@ -3471,77 +3471,77 @@ namespace ADLinuxScanner
                 string t = "/etc/firmware.inf";
                 if (File.Exists(t))
                 {
-                    List<Hashtable> lazy = GetIGELSoftware(t);
-                    getVersionForProduct(ref lazy, ref FWInfosList);
+                    List<Hashtable> softwareList = GetIGELSoftware(t);
+                    getVersionForProduct(ref softwareList, ref FWInfosList);
 
-                    if (lazy.Count > 0)
+                    if (softwareList.Count > 0)
                     {
-                        drariraFunc.write2log("DEBUG in <_getIGELSoftware>: Count of PRODUCTs < " + lazy.Count.ToString() + " >", 3);
-                        for (int i = 0; i < lazy.Count; i++)
+                        drariraFunc.write2log("DEBUG in <_getIGELSoftware>: Count of PRODUCTs < " + softwareList.Count.ToString() + " >", 3);
+                        for (int i = 0; i < softwareList.Count; i++)
                         {
                             resElem = xmlDC.CreateElement("PRODUCT");
-                            resElem.SetAttribute("Name", lazy[i]["name"].ToString());
+                            resElem.SetAttribute("Name", softwareList[i]["name"].ToString());
                             // The inner catch keeps a half-filled PRODUCT. It is still appended
                             // after an error in its optional fields.
                             try
                             {
-                                if (lazy[i].ContainsKey("displayname:de_DE"))
+                                if (softwareList[i].ContainsKey("displayname:de_DE"))
                                 {
-                                    if (lazy[i]["displayname:de_DE"].ToString() != "")
+                                    if (softwareList[i]["displayname:de_DE"].ToString() != "")
                                     {
-                                        resElem.SetAttribute("DisplayName", lazy[i]["displayname:de_DE"].ToString());
+                                        resElem.SetAttribute("DisplayName", softwareList[i]["displayname:de_DE"].ToString());
                                     }
                                     else
                                     {
-                                        if (lazy[i].ContainsKey("displayname:en_US"))
+                                        if (softwareList[i].ContainsKey("displayname:en_US"))
                                         {
-                                            if (lazy[i]["displayname:en_US"].ToString() != "")
+                                            if (softwareList[i]["displayname:en_US"].ToString() != "")
                                             {
-                                                resElem.SetAttribute("DisplayName", lazy[i]["displayname:en_US"].ToString());
+                                                resElem.SetAttribute("DisplayName", softwareList[i]["displayname:en_US"].ToString());
                                             }
                                             else
                                             {
-                                                resElem.SetAttribute("DisplayName", lazy[i]["name"].ToString());
+                                                resElem.SetAttribute("DisplayName", softwareList[i]["name"].ToString());
                                             }
                                         }
                                         else
                                         {
-                                            resElem.SetAttribute("DisplayName", lazy[i]["name"].ToString());
+                                            resElem.SetAttribute("DisplayName", softwareList[i]["name"].ToString());
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    if (lazy[i].ContainsKey("displayname:en_US"))
+                                    if (softwareList[i].ContainsKey("displayname:en_US"))
                                     {
-                                        resElem.SetAttribute("DisplayName", lazy[i]["displayname:en_US"].ToString());
+                                        resElem.SetAttribute("DisplayName", softwareList[i]["displayname:en_US"].ToString());
                                     }
                                     else
                                     {
                                         resElem.SetAttribute("DisplayName", "");
                                     }
                                 }
-                                if (lazy[i].ContainsKey("version"))
+                                if (softwareList[i].ContainsKey("version"))
                                 {
-                                    resElem.SetAttribute("Version", lazy[i]["version"].ToString());
+                                    resElem.SetAttribute("Version", softwareList[i]["version"].ToString());
                                 }
-                                if (lazy[i].ContainsKey("type"))
+                                if (softwareList[i].ContainsKey("type"))
                                 {
-                                    resElem.SetAttribute("Type", lazy[i]["type"].ToString());
+                                    resElem.SetAttribute("Type", softwareList[i]["type"].ToString());
                                 }
-                                if (lazy[i].ContainsKey("mountpoint"))
+                                if (softwareList[i].ContainsKey("mountpoint"))
                                 {
-                                    resElem.SetAttribute("Mountpoint", lazy[i]["mountpoint"].ToString());
+                                    resElem.SetAttribute("Mountpoint", softwareList[i]["mountpoint"].ToString());
                                 }
-                                if (lazy[i].ContainsKey("dispensablname"))
+                                if (softwareList[i].ContainsKey("dispensablname"))
                                 {
-                                    resElem.SetAttribute("Dispensable", lazy[i]["dispensablname"].ToString());
+                                    resElem.SetAttribute("Dispensable", softwareList[i]["dispensablname"].ToString());
                                 }
 
 
-                                if (lazy[i].ContainsKey("hash"))
+                                if (softwareList[i].ContainsKey("hash"))
                                 {
-                                    resElem.SetAttribute("Hash", lazy[i]["hash"].ToString());
+                                    resElem.SetAttribute("Hash", softwareList[i]["hash"].ToString());
                                 }
 
                             }
@@ -4145,11 +4145,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nSCRS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nSCRS = docNodeList.Count;
-                for (int i = 0; i < nSCRS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlNode q;
@@ -4163,39 +4163,39 @@ namespace ADLinuxScanner
                         if (qName == "id" && qValue.StartsWith("ide"))
                         {
                             resElem = xmlDC.CreateElement("IDECONTROLLER");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("DeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("version", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("version", t0Childs.Item(u).InnerText);
                                         break;
                                     case "width":
-                                        resElem.SetAttribute("width", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("width", t0Childs.Item(u).InnerText);
                                         break;
                                     case "clock":
-                                        resElem.SetAttribute("clock", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("clock", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
@@ -4221,11 +4221,11 @@ namespace ADLinuxScanner
         {
             try
             {
-                int nSCRS;
+                int nNodes;
                 XmlElement resElem;
                 XmlNodeList docNodeList = lshwDoc.DocumentElement.GetElementsByTagName("node");
-                nSCRS = docNodeList.Count;
-                for (int i = 0; i < nSCRS; i++)
+                nNodes = docNodeList.Count;
+                for (int i = 0; i < nNodes; i++)
                 {
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlNode q;
@@ -4239,39 +4239,39 @@ namespace ADLinuxScanner
                         if (qName == "id" && qValue.StartsWith("scsi"))
                         {
                             resElem = xmlDC.CreateElement("SCSICONTROLLER");
-                            XmlNodeList lazy = t0Node.ChildNodes;
-                            for (int u = 0; u < lazy.Count; u++)
+                            XmlNodeList t0Childs = t0Node.ChildNodes;
+                            for (int u = 0; u < t0Childs.Count; u++)
                             {
-                                if (lazy.Item(u).Name == "node")
+                                if (t0Childs.Item(u).Name == "node")
                                 {
                                     continue;
                                 }
-                                switch (lazy.Item(u).Name)
+                                switch (t0Childs.Item(u).Name)
                                 {
                                     case "description":
-                                        resElem.SetAttribute("Description", lazy.Item(u).InnerText);
-                                        resElem.SetAttribute("Caption", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Description", t0Childs.Item(u).InnerText);
+                                        resElem.SetAttribute("Caption", t0Childs.Item(u).InnerText);
                                         break;
                                     case "product":
-                                        resElem.SetAttribute("Name", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Name", t0Childs.Item(u).InnerText);
                                         break;
                                     case "vendor":
-                                        resElem.SetAttribute("Manufacturer", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("Manufacturer", t0Childs.Item(u).InnerText);
                                         break;
                                     case "physid":
-                                        resElem.SetAttribute("physid", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("physid", t0Childs.Item(u).InnerText);
                                         break;
                                     case "businfo":
-                                        resElem.SetAttribute("DeviceID", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("DeviceID", t0Childs.Item(u).InnerText);
                                         break;
                                     case "version":
-                                        resElem.SetAttribute("version", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("version", t0Childs.Item(u).InnerText);
                                         break;
                                     case "width":
-                                        resElem.SetAttribute("width", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("width", t0Childs.Item(u).InnerText);
                                         break;
                                     case "clock":
-                                        resElem.SetAttribute("clock", lazy.Item(u).InnerText);
+                                        resElem.SetAttribute("clock", t0Childs.Item(u).InnerText);
                                         break;
                                 }
                             }
