@@ -647,9 +647,6 @@ namespace ADLinuxScanner
                     if (osinfovalues.ContainsKey("OS_FW_VERSION")) resElem.SetAttribute("OS_FW_VERSION", osinfovalues["OS_FW_VERSION"].ToString());
                     if (osinfovalues.ContainsKey("OS_FW_DESCRIPTION")) resElem.SetAttribute("OS_FW_DESCRIPTION", osinfovalues["OS_FW_DESCRIPTION"].ToString());
                     if (osinfovalues.ContainsKey("OS_FW_RELEASEDATE")) resElem.SetAttribute("OS_FW_RELEASEDATE", osinfovalues["OS_FW_RELEASEDATE"].ToString());
-                    if (osinfovalues.ContainsKey("OS_FW_TYPE")) resElem.SetAttribute("OS_FW_TYPE", osinfovalues["OS_FW_TYPE"].ToString());
-                    if (osinfovalues.ContainsKey("OS_FW_TYPE")) resElem.SetAttribute("OS_FW_TYPE", osinfovalues["OS_FW_TYPE"].ToString());
-                    if (osinfovalues.ContainsKey("OS_FW_TYPE")) resElem.SetAttribute("OS_FW_TYPE", osinfovalues["OS_FW_TYPE"].ToString());
                     if (osinfovalues.ContainsKey("OS_FIRMWARE")) resElem.SetAttribute("OS_FIRMWARE", osinfovalues["OS_FIRMWARE"].ToString());
                     if (osinfovalues.ContainsKey("OS_PRODUCTID")) resElem.SetAttribute("OS_PRODUCTID", osinfovalues["OS_PRODUCTID"].ToString());
                 }
@@ -2301,7 +2298,7 @@ namespace ADLinuxScanner
                 nNodes = docNodeList.Count;
                 for (int i = 0; i < nNodes; i++)
                 {
-                    XmlNodeList tmpList, tmpList2;
+                    XmlNodeList tmpList;
                     XmlNode t0Node = docNodeList.Item(i);
                     XmlAttributeCollection attrC = t0Node.Attributes;
                     int t0AttrCount = attrC.Count;
@@ -2319,12 +2316,6 @@ namespace ADLinuxScanner
                                 if (tmpList.Item(u).Name == "node")
                                 {
                                     countSlots++;
-                                    tmpList2 = tmpList.Item(u).ChildNodes;
-                                    int v = 0;
-                                    while (v < tmpList2.Count)
-                                    {
-                                        v++;
-                                    }
                                 }
                             }
                         }
