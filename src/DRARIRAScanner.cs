@@ -747,7 +747,7 @@ namespace ADLinuxScanner
                         else if( ParseSystem && (! lLine.StartsWith("[PART]")) ) 
                         {
                             string[] lAr2 = lLine.Split(splitChar);
-                            switch (lAr2[0].ToString())
+                            switch (lAr2[0])
                             {
                                 case "type":
                                     osinfo.Add("OS_FW_TYPE", lAr2[1].Replace("\"", ""));
@@ -1021,7 +1021,7 @@ namespace ADLinuxScanner
                             else if (ParseSystem && (!lLine.StartsWith("[PART]")))
                             {
                                 string[] lAr2 = lLine.Split(splitChar);
-                                switch (lAr2[0].ToString())
+                                switch (lAr2[0])
                                 {
                                     case "type":
                                         osinfo.Add("OS_FW_TYPE", lAr2[1].Replace("\"", ""));
@@ -2903,17 +2903,17 @@ namespace ADLinuxScanner
                             {
                                 string iline = all_ifs[mListe].ToString();
                                 string[] ifacedata = Regex.Split(iline,";");
-                                resElem.SetAttribute("logicalname", ifacedata[0].ToString());
+                                resElem.SetAttribute("logicalname", ifacedata[0]);
                                 // Entries have the form "name;ip;mask". Both must be non-empty for
                                 // IP elements to be added.
-                                if ((ifacedata[1].ToString() != "")&&(ifacedata[2].ToString()!=""))
+                                if ((ifacedata[1] != "")&&(ifacedata[2]!=""))
                                 {
                                     resElem2 = xmlDC.CreateElement("IPAddress");
-                                    resElem2.SetAttribute("Value", ifacedata[1].ToString());
+                                    resElem2.SetAttribute("Value", ifacedata[1]);
                                     resElem.AppendChild(resElem2);
 
                                     resElem2 = xmlDC.CreateElement("IPSubnet");
-                                    resElem2.SetAttribute("Value", ifacedata[2].ToString());
+                                    resElem2.SetAttribute("Value", ifacedata[2]);
                                     resElem.AppendChild(resElem2);
                                 }
                                 else
@@ -3335,7 +3335,7 @@ namespace ADLinuxScanner
                     {
 
                         string[] li2 = line.Split(splitChar);
-                        h[li2[0].ToString()] = li2[1].Replace("\"", "");
+                        h[li2[0]] = li2[1].Replace("\"", "");
 
                         RecordRead = true;
                     }
@@ -3386,8 +3386,8 @@ namespace ADLinuxScanner
                         if( line.Contains("_"+i.ToString()+"_") )
                         {
                           string[] li2 = line.Split(splitChar);
-                          string key = li2[0].ToString().Replace("_"+i.ToString()+"_","_");
-                          h[key] = li2[1].ToString().Replace("\"", "");
+                          string key = li2[0].Replace("_"+i.ToString()+"_","_");
+                          h[key] = li2[1].Replace("\"", "");
                         }
                     }
                     ret.Add(h);

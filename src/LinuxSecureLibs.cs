@@ -34,7 +34,7 @@ namespace ADLinuxScanner
 
 		public LinuxSecureLibs()
 		{
-			generateUniqSec();
+			generateUniqSeq();
 		}
 
 
@@ -100,7 +100,7 @@ namespace ADLinuxScanner
 		/// - function: getVector()
 		/// - index: 0-11
 		/// </summary>
-		private void generateUniqSec()
+		private void generateUniqSeq()
 		{
 			using(RandomNumberGenerator rand = RandomNumberGenerator.Create())
 			{
@@ -179,9 +179,7 @@ namespace ADLinuxScanner
 
 
 			// open new vector
-			string[] newVec = new string[maxCount];
-
-			newVec = getNewVector(xPos, yPos, maxCount, direction, ref vec1);
+			string[] newVec = getNewVector(xPos, yPos, maxCount, direction, ref vec1);
 
 			// printing new Vector
 			for(int i=0; i<maxCount; i++) {

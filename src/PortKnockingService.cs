@@ -127,8 +127,7 @@ namespace ADLinuxScanner
 					IPPacket ipPacket = udpPacket.ParentPacket as IPPacket;
 
 					// Ausgabe des UDP-Paket Inhalts und vorberechneter Checksumme
-					string msg = "";
-					msg = String.Format(" Treffer!\n\t\tSrc: {0} -> Dst: {1}",ipPacket.SourceAddress.ToString() + ":" + udpPacket.SourcePort.ToString(),
+					string msg = String.Format(" Treffer!\n\t\tSrc: {0} -> Dst: {1}",ipPacket.SourceAddress.ToString() + ":" + udpPacket.SourcePort.ToString(),
 					ipPacket.DestinationAddress.ToString() + ":" + udpPacket.DestinationPort.ToString());
 					msg += String.Format("\n\t\tUm: {0}:{1}:{2},{3}, Datagramm Groesse: {4}", 
 					                           time.Hour, time.Minute, time.Second, time.Millisecond, udpPacket.Length.ToString());
@@ -184,8 +183,7 @@ namespace ADLinuxScanner
 		/// <param name="input">Input.</param>
 		private static String convertByteArrayToString(byte[] input) {
 			System.Text.ASCIIEncoding enc = new System.Text.ASCIIEncoding();
-			String udpData  = enc.GetString(input);
-			return udpData;
+			return enc.GetString(input);
 		}
 
 		private static void forkLocalScan() {
