@@ -157,9 +157,9 @@ namespace ADLinuxScanner
             DRARIRA_SERVICE_DIR = System.IO.Directory.GetCurrentDirectory();
             // The "lshw/lshw" part is written with a literal '/', so only the first separator
             // follows the platform.
-            PATH2LSHW = System.IO.Directory.GetCurrentDirectory() + System.IO.Path.DirectorySeparatorChar + "lshw/lshw";
-            PATH2IGELFW = System.IO.Directory.GetCurrentDirectory() + System.IO.Path.DirectorySeparatorChar + "igel_release_notes";
-            SCANNER_LOCKER = System.IO.Directory.GetCurrentDirectory() + System.IO.Path.DirectorySeparatorChar + "adlin-scanner.lock";
+            PATH2LSHW = DRARIRA_SERVICE_DIR + DIR_SEP + "lshw/lshw";
+            PATH2IGELFW = DRARIRA_SERVICE_DIR + DIR_SEP + IGEL_FW_DIR;
+            SCANNER_LOCKER = DRARIRA_SERVICE_DIR + DIR_SEP + "adlin-scanner.lock";
             ADLinux_Conf_File = "ADLinuxScanner.conf";
 
             
